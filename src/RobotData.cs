@@ -1,0 +1,6 @@
+abstract public class RobotData
+{
+    public double[,] picking_poses;
+    public float[] picking_init_pose;
+
+}
