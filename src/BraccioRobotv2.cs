@@ -1,0 +1,19 @@
+using UnityEngine;
+
+// BraccioRobot with joints (and links) 3 and 4 swapped: the wrist rolls before it pitches.
+public class BraccioRobotv2 : Robot
+{
+    public static float[] BRACCIO_V2_LINK_LENGTH = {0.0715f, 0.125f, 0.125f, 0.13f, 0.06f};
+    public BraccioRobotv2(GripperType gripper_type, float[] offsets) : base(
+        BraccioRobot.BRACCIO_N_JOINTS,
+        BRACCIO_V2_LINK_LENGTH,
+        gripper_type,
+        offsets
+        ){
+        // joints 1-4: shoulder pitch, elbow pitch, wrist roll, wrist pitch
+        this.kinematic_chain = load_chain("JointVisual_z_0", "JointVisual_z_180", "JointVisual_y", "JointVisual_z_0");
+    }
+    public override Gripper build_robot(){
+        return this.build_serial_chain();
+    }
+}

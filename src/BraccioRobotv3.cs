@@ -1,0 +1,19 @@
+using UnityEngine;
+
+// BraccioRobotv2 with joints (and links) 2 and 3 swapped: the arm rolls before the elbow.
+public class BraccioRobotv3 : Robot
+{
+    public static float[] BRACCIO_V3_LINK_LENGTH = {0.0715f, 0.125f, 0.13f, 0.125f, 0.06f};
+    public BraccioRobotv3(GripperType gripper_type, float[] offsets) : base(
+        BraccioRobot.BRACCIO_N_JOINTS,
+        BRACCIO_V3_LINK_LENGTH,
+        gripper_type,
+        offsets
+        ){
+        // joints 1-4: shoulder pitch, arm roll, elbow pitch, wrist pitch
+        this.kinematic_chain = load_chain("JointVisual_z_0", "JointVisual_y", "JointVisual_z_180", "JointVisual_z_0");
+    }
+    public override Gripper build_robot(){
+        return this.build_serial_chain();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum EffectorType
+{
+    Vacuum,
+    Basket,
+    Peg,
+    End,
+    Pinch
+}

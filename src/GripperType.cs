@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum GripperType
+{
+    Pinch,
+    Vacuum,
+    Basket,
+    Peg
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum PinchState
+{
+    Closing,
+    Opening,
+    Fixed
+}

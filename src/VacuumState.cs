@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum VacuumState
+{
+    Stick,
+    Unstick
+}
