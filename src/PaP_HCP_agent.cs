@@ -61,6 +61,7 @@ public class PaP_HCP_agent : Agent
         hcp_controller.robot_type = test_type;
 
         get_init_pose();
+        picking_poses = get_picking_poses(robot_type);
 
         manager.SpawnTarget();
         manager.SpawnTargetZone();

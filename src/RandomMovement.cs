@@ -136,7 +136,7 @@ public class RandomMovement : MonoBehaviour
             && (direction != Vector3.zero)
             && (directionTranslation.y < max_y)
             && (directionTranslation.y > min_y)
-            && (directionTranslation.x > 1.25f)
+            && (directionTranslation.x < -1.25f)
             && (radius(directionTranslation) < contour_max_radius);
         // A rejected step leaves the target in place for this step and draws a new direction, and
         // a zero direction is always rejected. Example: at y = 2.89 moving straight up gives 2.91,
@@ -164,6 +164,7 @@ public class RandomMovement : MonoBehaviour
             if (record_trajectories)
             {
                 log_target_state();
+                trajectories_recorder.i++;
             }
             random();
         }
@@ -213,6 +214,7 @@ public class RandomMovement : MonoBehaviour
         trajectorie_state[4] = direction.y / 7;
         trajectorie_state[5] = direction.z / 7;
 
+        trajectories_recorder.logTrajectories(trajectorie_state);
 
     }
 }

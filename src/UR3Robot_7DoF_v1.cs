@@ -111,7 +111,8 @@ public class UR3Robot_7DoF_v1: Robot{
                 break; 
             } 
         }
-        this.gripper = GameObject.Instantiate(this.gripper, Vector3.up * height + Vector3.left * Joint.LENGTH_JOINT_Z, this.gripper.transform.rotation * Quaternion.Euler(-90f,0,0));
+        this.gripper.transform.position = Vector3.up * height + Vector3.left * Joint.LENGTH_JOINT_Z;
+        this.gripper.transform.rotation = this.gripper.transform.rotation * Quaternion.Euler(-90f,0,0);
         this.gripper.transform.GetChild(0).localPosition = new Vector3(0,OFFSET_GRIPPER_UR3,0);
         
         this.gripper.transform.parent = this.joints_chain[this.n_joints-1].transform;
