@@ -102,7 +102,7 @@ public static class Program
                 Console.WriteLine($"step {step}: target {f(target.position)} desired angles {f(shadow.desired_angles)}");
         }
         if (record != null)
-            Console.WriteLine($"recorded {demo.GetComponent<CollectTrajectories>().i} rows to Assets/trajectories/{record}");
+            Console.WriteLine($"recorder at row {demo.GetComponent<CollectTrajectories>().i} of {demo.GetComponent<CollectTrajectories>().traj_length}, file Assets/trajectories/{record}");
     }
 
     static void show(string label, Controller c)

@@ -64,6 +64,7 @@ public static class Scenes
     {
         T agent = go.AddComponent<T>();
         agent.ContinuousActionSize = n_actions;
+        agent.MaxStep = 200;
         return agent;
     }
 

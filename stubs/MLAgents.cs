@@ -41,6 +41,8 @@ namespace Unity.MLAgents
     {
         // Set by the scene, as the behaviour parameters set it in the engine.
         public int ContinuousActionSize;
+        // Steps after which an episode is ended by the host; 0 for none.
+        public int MaxStep;
         // What the last step produced, for the host.
         public float[] LastObservations { get; private set; }
         public float[] LastActions { get; private set; }
@@ -49,6 +51,7 @@ namespace Unity.MLAgents
         public int CompletedEpisodes { get; private set; }
         public int StepCount { get; private set; }
         bool episode_begun;
+        int episode_steps;
         float step_reward;
 
         public virtual void Initialize() { }
@@ -76,6 +79,7 @@ namespace Unity.MLAgents
             {
                 episode_begun = true;
                 CumulativeReward = 0;
+                episode_steps = 0;
                 OnEpisodeBegin();
             }
             var sensor = new VectorSensor();
@@ -90,6 +94,7 @@ namespace Unity.MLAgents
             LastReward = step_reward;
             CumulativeReward += step_reward;
             StepCount++;
+            if (++episode_steps == MaxStep) EndEpisode();
         }
     }
 }
