@@ -38,11 +38,5 @@ namespace RosMessageTypes.NiryoMoveit
             return "NiryoMoveitJointsMsg: " +
             "\njoints: " + string.Join(", ", joints);
         }
-
-        [UnityEngine.RuntimeInitializeOnLoadMethod]
-        public static void Register()
-        {
-            MessageRegistry.Register(k_RosMessageName, Deserialize);
-        }
     }
 }
