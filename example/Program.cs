@@ -50,8 +50,8 @@ public static class Program
             case "KeepUpAgent": run(Scenes.keep_up_agent(robot_old(RobotType.Panda), train), 10); break;
             case "PaP_HCP_agent": run(Scenes.pap_hcp_agent(robot == null ? 0 : int.Parse(robot), train), 10); break;
             case "HCPController": hcp_controller(); break;
-            case "ReacherRandom": demo(Scenes.reacher_random(robot_(RobotType_.Panda), record), () => { }); break;
-            case "RandomMovement": demo(Scenes.random_movement(robot_old(RobotType.Panda), record), () => { }); break;
+            case "ReacherRandom": demo(Scenes.reacher_random(robot_(RobotType_.Panda), record)); break;
+            case "RandomMovement": demo(Scenes.random_movement(robot_old(RobotType.Panda), record)); break;
             case "Controller": controller(robot_old(RobotType.Panda)); break;
             case "RobotController": robot_controller(robot_(RobotType_.Panda)); break;
             case "Contacts": contacts(); break;
@@ -88,7 +88,7 @@ public static class Program
         Console.WriteLine($"{agent.GetType().Name}: {n} steps, {episodes} episodes ended, total reward {f(total)}");
     }
 
-    static void demo(MonoBehaviour demo, Action _)
+    static void demo(MonoBehaviour demo)
     {
         var ik = demo.GetComponent<BioIK.BioIK>();
         var shadow = demo.GetComponent<ShadowRobot>();
@@ -120,7 +120,7 @@ public static class Program
     }
 
     // drives the joint targets and the gripper from the axes, in position then velocity mode
-    static void manual(MonoBehaviour c, Action show_state)
+    static void manual(MonoBehaviour c, Action<string> show_state)
     {
         int n = steps < 0 ? 20 : steps;
         foreach (string mode in new[] { "Position", "Velocity" })
@@ -128,8 +128,7 @@ public static class Program
             if (c is Controller old) { old.control_mode = Enum.Parse<ControlMode>(mode); old.manual_control = true; }
             else { ((RobotController)c).control_mode = Enum.Parse<ControlMode>(mode); ((RobotController)c).manual_control = true; }
             for (int i = 0; i < n; i++) EngineHost.RunFrame();
-            Console.Write($"manual control, {mode.ToLower()} mode, {n} frames: ");
-            show_state();
+            show_state($"manual control, {mode.ToLower()} mode, {n} frames");
         }
     }
 
@@ -161,7 +160,7 @@ public static class Program
         var manual_c = Scenes.controller(Scenes.inactive("Controller"), robot_type, GripperType.Pinch);
         manual_c.gameObject.SetActive(true);
         manual_c.build_robot();
-        manual(manual_c, () => show("", manual_c));
+        manual(manual_c, label => show(label, manual_c));
     }
 
     static void robot_controller(RobotType_ robot_type)
@@ -180,7 +179,7 @@ public static class Program
         manual_c.gameObject.SetActive(true);
         manual_c.build_robot(robot_type);
         show($"build_robot {robot_type}", manual_c);
-        manual(manual_c, () => show("", manual_c));
+        manual(manual_c, label => show(label, manual_c));
     }
 
     static void hcp_controller()
