@@ -29,6 +29,7 @@ public class Controller : MonoBehaviour
     private List<Vector3> relative_joints_positions;
     private List<Vector3> relative_joints_orientations;
     public Robot build_robot(float[] offsets = null, int sub_robot_type=0) {
+        offsets = (float[])offsets?.Clone(); // the swaps below leave the caller's offsets as drawn
         switch(this.robot_type) { 
             case RobotType.Braccio: {  // center of robot at 0y, need bigger links to compansate for that
                 if (sub_robot_type == 0) {
