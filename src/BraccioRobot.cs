@@ -17,9 +17,9 @@ public class BraccioRobot : Robot
         BRACCIO_N_JOINTS,
         links_length,
         gripper_type,
-        offsets
+        offsets,
+        chain
         ){
-        this.kinematic_chain = load_chain(chain);
     }
     public override Gripper build_robot(){
         return this.build_serial_chain();

@@ -17,9 +17,9 @@ public class BraccioRobot_6DoF_v1 : Robot
         BRACCIO_6DOF_N_JOINTS,
         links_length,
         gripper_type,
-        offsets
+        offsets,
+        chain
         ){
-        this.kinematic_chain = load_chain(chain);
     }
     public override Gripper build_robot(){
         return this.build_serial_chain();

@@ -31,6 +31,16 @@ public abstract class Robot
         this.joints_chain = new Joint[n_joints];
     }
 
+    // for the arms built by build_serial_chain: the joint visuals of joints 1 .. n_joints-1
+    protected Robot(int n_joints, float[] links_length, GripperType gripper_type, float[] offsets, params string[] chain)
+        : this(n_joints, links_length, gripper_type, offsets)
+    {
+        this.kinematic_chain = new GameObject[chain.Length];
+        for (int i = 0; i < chain.Length; i++) {
+            this.kinematic_chain[i] = Resources.Load<GameObject>(chain[i]);
+        }
+    }
+
     public abstract Gripper build_robot();
 
     protected void build_root()
@@ -82,15 +92,6 @@ public abstract class Robot
         this.gripper = GameObject.Instantiate(prefab, position, prefab.transform.rotation * rotation);
         this.gripper.transform.parent = this.joints_chain[this.n_joints-1].transform;
         return this.gripper;
-    }
-
-    protected static GameObject[] load_chain(params string[] names)
-    {
-        var chain = new GameObject[names.Length];
-        for (int i = 0; i < names.Length; i++) {
-            chain[i] = Resources.Load<GameObject>(names[i]);
-        }
-        return chain;
     }
 
     // scales the link visual search_depth children below the joint to the length of link len_idx
