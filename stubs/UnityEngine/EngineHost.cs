@@ -14,7 +14,6 @@ namespace UnityEngine
     public static class EngineHost
     {
         public static readonly List<Exception> Errors = new List<Exception>();
-        public static int FrameCount { get; private set; }
 
         internal static void log_exception(Exception e)
         {
@@ -47,7 +46,6 @@ namespace UnityEngine
             foreach (Rigidbody rb in active(objects.SelectMany(go => go.components.OfType<Rigidbody>()).ToList()))
                 rb.step(Time.fixedDeltaTime);
             foreach (MonoBehaviour b in active(behaviours)) b.invoke("Update", null);
-            FrameCount++;
         }
 
         // Empties the scene, for a host that builds one scene after another.
@@ -55,7 +53,6 @@ namespace UnityEngine
         {
             foreach (GameObject go in GameObject.scene.ToList()) Object.Destroy(go);
             Errors.Clear();
-            FrameCount = 0;
         }
     }
 
