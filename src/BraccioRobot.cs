@@ -21,7 +21,4 @@ public class BraccioRobot : Robot
         chain
         ){
     }
-    public override Gripper build_robot(){
-        return this.build_serial_chain();
-    }
 }

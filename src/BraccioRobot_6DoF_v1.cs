@@ -21,7 +21,4 @@ public class BraccioRobot_6DoF_v1 : Robot
         chain
         ){
     }
-    public override Gripper build_robot(){
-        return this.build_serial_chain();
-    }
 }

@@ -15,7 +15,4 @@ public class PandaRobot : Robot
         "JointVisual_z_0", "JointVisual_y", "JointVisual_z_180", "JointVisual_y", "JointVisual_z_0", "JointVisual_y"
         ){
     }
-    public override Gripper build_robot(){
-        return this.build_serial_chain();
-    }
 }

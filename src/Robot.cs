@@ -31,7 +31,7 @@ public abstract class Robot
         this.joints_chain = new Joint[n_joints];
     }
 
-    // for the arms built by build_serial_chain: the joint visuals of joints 1 .. n_joints-1
+    // for the arms built by Robot.build_robot: the joint visuals of joints 1 .. n_joints-1
     protected Robot(int n_joints, float[] links_length, GripperType gripper_type, float[] offsets, params string[] chain)
         : this(n_joints, links_length, gripper_type, offsets)
     {
@@ -40,8 +40,6 @@ public abstract class Robot
             this.kinematic_chain[i] = Resources.Load<GameObject>(chain[i]);
         }
     }
-
-    public abstract Gripper build_robot();
 
     protected void build_root()
     {
@@ -54,8 +52,8 @@ public abstract class Robot
     }
 
     // Stacks joint i at the sum of the lengths of links 0 .. i-1 above the base, with link i drawn
-    // from it to the next joint, and puts the gripper at the top.
-    protected Gripper build_serial_chain()
+    // from it to the next joint, and puts the gripper at the top. The UR3 arms build their own.
+    public virtual Gripper build_robot()
     {
         this.build_root();
         this.rescale_joints(0, 0, 2);
