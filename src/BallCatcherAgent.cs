@@ -93,8 +93,7 @@ public class BallCatcherAgent : Agent
         if (!manager.train && reward == 1f){
             EndEpisode();
         }
-
-        if (manager.get_should_end_episode()){
+        else if (manager.get_should_end_episode()){
             EndEpisode();
         }
 

@@ -32,7 +32,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void logTrajectories(double[] state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {
             foreach (double value in state)
             {
@@ -49,7 +49,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void log_joints_state(float[] state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {
             foreach (float value in state)
             {
@@ -62,7 +62,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void log_grip_state(float state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {            
             sw.Write(state);            
             sw.WriteLine("");
@@ -71,7 +71,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void log_grip_velocity(float[] state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {            
             foreach (float value in state)
             {
@@ -84,7 +84,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void log_joints_velocity(float[] state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {
             foreach (float value in state)
             {
@@ -97,7 +97,7 @@ public class CollectTrajectories : MonoBehaviour
 
     public void log_grip_pos(float[] state)
     {
-        if (i_ < traj_length)
+        if (sw != null && i_ < traj_length)
         {
             foreach (float value in state)
             {

@@ -117,8 +117,7 @@ public class KeepUpAgent : Agent
         if (!manager.train && reward == 1f){
             EndEpisode();
         }
-
-        if (manager.get_should_end_episode()){
+        else if (manager.get_should_end_episode()){
             EndEpisode();
         }
 

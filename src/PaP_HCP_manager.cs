@@ -242,7 +242,7 @@ public class PaP_HCP_manager : MonoBehaviour
             cnt++;
         }
 
-        if (Vector3.Distance(table.position, pick_zone_dir) > 6f)
+        if (Vector3.Distance(table.position, pick_zone.transform.position) > 6f)
         {
             SpawnTarget();
         }

@@ -29,8 +29,8 @@ public class PegInsertionManager : MonoBehaviour
     public bool train;
 
     /// <summary>
-    /// Set only by a successful evaluation step in computeReward and read through
-    /// get_should_end_episode.
+    /// Set only by a successful evaluation step in computeReward, cleared by SpawnGoalZone at the
+    /// start of each episode and read through get_should_end_episode.
     /// </summary>
     private bool should_end_episode;
 
@@ -96,6 +96,7 @@ public class PegInsertionManager : MonoBehaviour
             y = 0.5f;
         }
         work_space.position = new Vector3(x, y, z);
+        should_end_episode = false;
     }
 
     public void SetInitStateRobot(float[] init_pose, bool add_noise = false)

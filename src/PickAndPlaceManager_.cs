@@ -192,7 +192,7 @@ public class PickAndPlaceManager_ : MonoBehaviour
         }
 
         // used with differential kinematics arms with absolute actions, arm can get quite far away from the table
-        if (Vector3.Distance(table.position, pick_target_dir) > 6f)
+        if (Vector3.Distance(table.position, pick_target.transform.position) > 6f)
         {
             SpawnTarget();
         }

@@ -231,7 +231,7 @@ public class PicknPlaceManager : MonoBehaviour
             cnt++;
         }
 
-        if (Vector3.Distance(table.position, pick_zone_dir) > 6f)
+        if (Vector3.Distance(table.position, pick_zone.transform.position) > 6f)
         {
             SpawnTarget();
         }

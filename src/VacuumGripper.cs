@@ -34,7 +34,7 @@ public class VacuumGripper: Gripper {
         if(rot_z > 0 && rot_z < 180) {
             rot_z *= -1;
         }
-        else {
+        else if(rot_z >= 180) {
             rot_z = rot_z*-1 + 360;
         }
         return rot_z;

@@ -62,9 +62,10 @@ namespace Unity.MLAgents
 
         public void SetReward(float reward) => step_reward = reward;
 
+        // Each call ends an episode: in the engine the next one begins at once, so a second call
+        // in the same step ends an empty one.
         public void EndEpisode()
         {
-            if (!episode_begun) return;
             episode_begun = false;
             CompletedEpisodes++;
         }
@@ -94,7 +95,7 @@ namespace Unity.MLAgents
             LastReward = step_reward;
             CumulativeReward += step_reward;
             StepCount++;
-            if (++episode_steps == MaxStep) EndEpisode();
+            if (episode_begun && ++episode_steps == MaxStep) EndEpisode();
         }
     }
 }

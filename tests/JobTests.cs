@@ -49,6 +49,20 @@ public class JobTests
         }
     }
 
+    // test mode: the ball kept in the basket for 100 steps pays 1 and ends one episode
+    static void catch_ends_one_episode(Agent agent, Transform ball, Func<Vector3> basket)
+    {
+        EngineHost.RunFrame();
+        for (int i = 0; i < 100; i++)
+        {
+            ball.position = basket() + new Vector3(0, 0.2f, 0);
+            ball.GetComponent<Rigidbody>().velocity = Vector3.zero;
+            EngineHost.RunFrame();
+        }
+        Assert.Equal((1f, 1), (agent.LastReward, agent.CompletedEpisodes));
+        no_errors();
+    }
+
     [Theory]
     [InlineData(RobotType_.Panda)]
     [InlineData(RobotType_.UR10)]
@@ -156,6 +170,10 @@ public class JobTests
             if (train) Assert.True(manager.ball.position.y > 3.5f && manager.target.localPosition != target);
             no_errors();
         }
+        EngineHost.Clear();
+        BallCatcherAgent catcher = Scenes.ball_catcher_agent(RobotType_.Braccio, false);
+        var m = catcher.GetComponent<BallCatcherManager>();
+        catch_ends_one_episode(catcher, m.ball, () => m.robot_controller.get_effector().get_eef_position());
     }
 
     [Theory]
@@ -235,6 +253,10 @@ public class JobTests
         }
         Assert.True(catching && start);
         no_errors();
+        EngineHost.Clear();
+        KeepUpAgent keeper = Scenes.keep_up_agent(RobotType.Panda, false);
+        var m = keeper.GetComponent<KeepUpManager>();
+        catch_ends_one_episode(keeper, m.ball, () => m.robot_controller.get_gripper().get_effector_position());
     }
 
     [Fact]

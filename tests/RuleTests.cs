@@ -177,6 +177,27 @@ public class RuleTests
                 frame();
                 Assert.Equal((1f, 1), (p.agent.LastReward, p.agent.CompletedEpisodes));
             }
+
+            // a cube resting on the table stays there wherever the robot stands
+            axes();
+            foreach (var build in new Func<(Transform, Func<GameObject>)>[]
+            {
+                () => { var m = Scenes.pick_and_place_agent_(RobotType_.Panda, true).GetComponent<PickAndPlaceManager_>();
+                        return (m.pick_target, () => m.robot_controller.get_robot.get_root); },
+                () => { var m = Scenes.pick_n_place_agent(RobotType.Panda, true).GetComponent<PicknPlaceManager>();
+                        return (m.pick_zone, () => field<Robot>(typeof(Controller), m.robot_controller, "robot").root_obj); },
+                () => { var m = Scenes.pap_hcp_agent(0, true).GetComponent<PaP_HCP_manager>();
+                        return (m.pick_zone, () => field<Robot>(typeof(Controller), m.robot_controller, "robot").root_obj); },
+            })
+            {
+                EngineHost.Clear();
+                var (cube, root) = build();
+                frame();
+                root().transform.position = new Vector3(0, 0, 10);
+                Vector3 on_table = cube.position;
+                frame();
+                near(on_table, cube.position, 1e-4f);
+            }
         }
         finally { axes(); }
     }
