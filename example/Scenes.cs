@@ -46,7 +46,7 @@ public static class Scenes
         controller.robot_type = robot_type;
         controller.effector_type = effector_type;
         controller.joint_speed = joint_speed;
-        controller.control_mode = ControlMode.position;
+        controller.control_mode = ControlMode.Position;
         return controller;
     }
 

@@ -21,7 +21,7 @@ public class BallCatcherAgent : Agent
 
     bool use_catching_pose = false;
 
-    public RobotType_ robot_type = RobotType_.PANDA;
+    public RobotType_ robot_type = RobotType_.Panda;
 
     Robot_ current_robot;
 
@@ -29,7 +29,7 @@ public class BallCatcherAgent : Agent
     /// PANDA and UR10 get their own initial pose; any other type gets the Braccio pose.
     /// </summary>
     float[] get_init_pose() {        
-        if (robot_type == RobotType_.PANDA){
+        if (robot_type == RobotType_.Panda){
             return PandaData_.picking_init_pose;
         }
         else if (robot_type == RobotType_.UR10){

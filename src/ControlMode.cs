@@ -4,6 +4,5 @@ using UnityEngine;
 public enum ControlMode
 {
     Position,
-    Velocity,
-    position = Position
+    Velocity
 }

@@ -39,11 +39,11 @@ public class PaP_HCP_agent : Agent
 
     private double[,] get_picking_poses(int robot_type)
     {
-        if (robot_type == (int)RobotType.PANDA)
+        if (robot_type == (int)RobotType.Panda)
         {
             return PandaData.picking_poses;
         }
-        else if (robot_type == (int)RobotType.UR3)
+        else if (robot_type == (int)RobotType.Ur3)
         {
             return UR3Data.picking_poses;
         }
@@ -135,15 +135,15 @@ public class PaP_HCP_agent : Agent
     private void get_init_pose()
     {
         Debug.Log(robot_type);
-        if (hcp_controller.robot_type == (int)RobotType.PANDA)
+        if (hcp_controller.robot_type == (int)RobotType.Panda)
         {
             init_pose = PandaData.picking_init_pose;
         }
-        else if (hcp_controller.robot_type == (int)RobotType.UR3)
+        else if (hcp_controller.robot_type == (int)RobotType.Ur3)
         {
             init_pose = UR3Data.picking_init_pose;
         }
-        else if (hcp_controller.robot_type == (int)RobotType.UR3_7)
+        else if (hcp_controller.robot_type == (int)RobotType.Ur3_7)
         {
             if (hcp_controller.sub_robot_type == (int)SubRobotType.UR3_7_v2)
             {
@@ -154,10 +154,10 @@ public class PaP_HCP_agent : Agent
                 init_pose = UR3_7_v1Data.picking_init_pose;
             }
         }
-        else if (hcp_controller.robot_type == (int)RobotType.UR3_6)
+        else if (hcp_controller.robot_type == (int)RobotType.Braccio_6)
         {
             init_pose = (float[])Braccio_6Data.picking_init_pose.Clone();
-            if (hcp_controller.sub_robot_type == (int)SubRobotType.UR3_6_v2)
+            if (hcp_controller.sub_robot_type == (int)SubRobotType.BRACCIO_6_v2)
             {
                 var temp = init_pose[3];
                 init_pose[3] = init_pose[2];

@@ -21,11 +21,11 @@ public class PegInsertionAgent : Agent
 
     private float[] get_init_pose()
     {
-        if (robot_type == (int)RobotType.PANDA)
+        if (robot_type == (int)RobotType.Panda)
         {
             return PandaData.picking_init_pose;
         }
-        else if (robot_type == (int)RobotType.UR3)
+        else if (robot_type == (int)RobotType.Ur3)
         {
             return UR3Data.picking_init_pose;
         }

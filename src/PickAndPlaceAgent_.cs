@@ -24,7 +24,7 @@ public class PickAndPlaceAgent_ : Agent
 
     private double[,] get_picking_poses()
     {
-        if (robot_type == RobotType_.PANDA)
+        if (robot_type == RobotType_.Panda)
         {
             return PandaData_.picking_poses;
         }
@@ -54,7 +54,7 @@ public class PickAndPlaceAgent_ : Agent
 
     private float[] get_init_pose()
     {
-        if (robot_type == RobotType_.PANDA)
+        if (robot_type == RobotType_.Panda)
         {
             return PandaData_.picking_init_pose;
         }

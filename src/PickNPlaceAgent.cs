@@ -24,11 +24,11 @@ public class PicknPlaceAgent : Agent
 
     private double[,] get_picking_poses(int robot_type)
     {
-        if (robot_type == (int)RobotType.PANDA)
+        if (robot_type == (int)RobotType.Panda)
         {
             return PandaData.picking_poses;
         }
-        else if (robot_type == (int)RobotType.UR3)
+        else if (robot_type == (int)RobotType.Ur3)
         {
             return UR3Data.picking_poses;
         }
@@ -54,11 +54,11 @@ public class PicknPlaceAgent : Agent
 
     private float[] get_init_pose()
     {
-        if (robot_type == (int)RobotType.PANDA)
+        if (robot_type == (int)RobotType.Panda)
         {
             return PandaData.picking_init_pose;
         }
-        else if (robot_type == (int)RobotType.UR3)
+        else if (robot_type == (int)RobotType.Ur3)
         {
             return UR3Data.picking_init_pose;
         }

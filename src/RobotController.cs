@@ -68,7 +68,7 @@ public class RobotController : MonoBehaviour
 
         if (robot != null && joint_targets!=null)
         {
-            if (control_mode == ControlMode.position)
+            if (control_mode == ControlMode.Position)
             {
                 robot.set_joints_target_position(joint_targets, joint_speed);
             }

@@ -5,6 +5,5 @@ public enum RobotType_
 {
     Panda,
     UR10,
-    Braccio,
-    PANDA = Panda
+    Braccio
 }

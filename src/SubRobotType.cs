@@ -7,5 +7,5 @@ public enum SubRobotType
     BRACCIO_1 = 1,
     BRACCIO_2 = 2,
     UR3_7_v2 = 1,
-    UR3_6_v2 = 1
+    BRACCIO_6_v2 = 1
 }
