@@ -119,7 +119,7 @@ public class KeepUpManager : MonoBehaviour
             y_t = (float)catching_poses[iter, n_joints+2];
         }
 
-        target.transform.localPosition = new Vector3((float) x_t, (float) z_t, (float) y_t);
+        target.transform.localPosition = new Vector3(x_t, z_t, y_t);
 
         float vx0 = UnityEngine.Random.Range(1.25f, 2.5f); // control initial x speed 
         float delta_x = x_t - X0;

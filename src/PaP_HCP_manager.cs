@@ -178,8 +178,7 @@ public class PaP_HCP_manager : MonoBehaviour
             sensor.AddObservation(joints_position[i]);
         }
 
-        int size_diff;
-        size_diff = MAX_STATE_DIM - robot_controller.get_robot_n_joints();
+        int size_diff = MAX_STATE_DIM - robot_controller.get_robot_n_joints();
         if (size_diff != 0)
         {
             for (int i = 0; i < size_diff; i++)

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 // angle/180, as in Robot_.
 public abstract class Robot
 {
-    // the arm range that scales the observations (RobotController's is 7 as well)
+    // the arm range that scales the observations (RobotController's is Robot_.NORM_LENGTH, also 7)
     public const float STANDARD_ARM_RANGE = 7.0f;
 
     public int n_joints;

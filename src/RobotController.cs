@@ -95,7 +95,7 @@ public class RobotController : MonoBehaviour
 
     public float get_arm_range()
     {
-        return 7;
+        return Robot_.NORM_LENGTH;
     }
 
     public float[] get_joints_position()
