@@ -1,4 +1,4 @@
-// Tests of the rules, branches and error paths that the jobs rest on, through the project's own
+// Tests of the rules, branches and error paths that the tasks rest on, through the project's own
 // classes as the scenes in example/Scenes.cs join them.
 using System;
 using System.Collections.Generic;

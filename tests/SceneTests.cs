@@ -1,4 +1,4 @@
-// One short test a job of ../shared/JOBS.md, each through the scene that the example builds.
+// One short test for each task of the project, each through the scene that the example builds.
 using System;
 using System.IO;
 using System.Linq;
@@ -10,7 +10,7 @@ using Unity.Robotics.ROSTCPConnector.MessageGeneration;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class SceneTests
 {
     static void frames(int n)
     {
@@ -35,7 +35,7 @@ public class JobTests
     static void in_project(Action<string> body)
     {
         string previous = Directory.GetCurrentDirectory();
-        string dir = Path.Combine(Path.GetTempPath(), "jobs_" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "scenes_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "Assets", "trajectories"));
         try
         {
