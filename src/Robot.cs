@@ -6,8 +6,8 @@ using System.Collections.Generic;
 // angle/180, as in Robot_.
 public abstract class Robot
 {
-    // the arm range that scales the observations (RobotController's is Robot_.NORM_LENGTH, also 7)
-    public const float STANDARD_ARM_RANGE = 7.0f;
+    // the arm range that scales the observations: the length that Robot_ scales every arm to
+    public const float STANDARD_ARM_RANGE = Robot_.NORM_LENGTH;
 
     public int n_joints;
     public float[] links_length;
